@@ -1,0 +1,8 @@
+namespace ExtensionsBridge.Messages;
+
+public enum CommandResultStatus
+{
+    Success,
+    Failure,
+    Timeout,
+}
