@@ -13,7 +13,6 @@ public static class CollectionExtensions
         foreach (var item in items) action(item);
     }
 
-    /// <summary>Each item's task is awaited before the next item is taken.</summary>
     public static async Task ForEach<T>(this IEnumerable<T> items, Func<T, Task> action)
     {
         foreach (var item in items) await action(item);

@@ -38,7 +38,6 @@ public sealed class ReturnAddress : IReturnAddress
 
 public interface ITimeoutProvider
 {
-    /// <summary>Cancelling the returned source stops the timeout.</summary>
     CancellationTokenSource Start(int milliseconds, Func<Task> expired, IAgent<Exception> errorHandler);
 }
 
@@ -73,19 +72,10 @@ public sealed class TimeoutProvider : ITimeoutProvider
     }
 }
 
-/// <summary>
-/// Counts signals: once count of them have come, runs ok if none was an error, else failure, and
-/// stops the timeout; later signals do nothing.
-/// </summary>
-public sealed class Trigger
+/// <summary>After count signals, runs ok if none was an error, else failure, and stops the timeout; later signals do nothing.</summary>
+public sealed class Trigger(int count, Func<Task> ok, Func<Task> failure, CancellationTokenSource timeout)
 {
-    private readonly Func<Task> _ok;
-    private readonly Func<Task> _failure;
-    private readonly CancellationTokenSource _timeout;
-    private int _left;
     private int _errors;
-
-    private Trigger(int count, Func<Task> ok, Func<Task> failure, CancellationTokenSource timeout) => (_left, _ok, _failure, _timeout) = (count, ok, failure, timeout);
 
     public static Trigger Create(Func<Task> ok, Func<Task> failure, CancellationTokenSource timeout) => new(1, ok, failure, timeout);
     public static Trigger<TResult, TError> Create<TResult, TError>(Func<TResult, Task> ok, Func<TError, Task> failure, CancellationTokenSource timeout) => new(ok, failure, timeout);
@@ -97,9 +87,9 @@ public sealed class Trigger
     private Task Count(int error)
     {
         Interlocked.Add(ref _errors, error);
-        if (Interlocked.Decrement(ref _left) != 0) return Task.CompletedTask;
-        _timeout?.Cancel();
-        return Volatile.Read(ref _errors) == 0 ? _ok() : _failure();
+        if (Interlocked.Decrement(ref count) != 0) return Task.CompletedTask;
+        timeout?.Cancel();
+        return Volatile.Read(ref _errors) == 0 ? ok() : failure();
     }
 }
 
