@@ -33,17 +33,12 @@ public class RenameComponentService : IRenameComponentService
 
     public Task Handle(RenameComponentCommand c)
     {
-        Task r;
         if (c.ExtensionNid == Extensions.ConfiguratorV2Nid)
         {
-            r = RenameDevice(c.Header.ResultChannel, c.ExtensionNid, c.ComponentUId, c.NewName);
-        }
-        else
-        {
-            throw new NotSupportedException();
+            return RenameDevice(c.Header.ResultChannel, c.ExtensionNid, c.ComponentUId, c.NewName);
         }
 
-        return r;
+        throw new NotSupportedException();
     }
 
     /// <summary>

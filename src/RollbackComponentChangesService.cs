@@ -32,22 +32,17 @@ internal class RollbackComponentChangesService : IRollbackComponentChangesServic
     public Task Handle(RollbackComponentChangesCommand c)
     {
         var extensionNid = c.ExtensionNid;
-        Task r;
         if (extensionNid == Extensions.ConfiguratorV2Nid)
         {
             // The trigger with its 5000 ms timer is created before the send, so a lost reply is
             // logged.
-            r = CreateTrigger<RollbackChangesCommand>(extensionNid, () => c.Header.ResultChannel.Send(RollbackComponentChangesResult.AsSuccess()), () => c.Header.ResultChannel.Send(RollbackComponentChangesResult.AsFailure()))
+            return CreateTrigger<RollbackChangesCommand>(extensionNid, () => c.Header.ResultChannel.Send(RollbackComponentChangesResult.AsSuccess()), () => c.Header.ResultChannel.Send(RollbackComponentChangesResult.AsFailure()))
                 .AsTask()
                 .Then(trigger => _extensions.Send(extensionNid, new RollbackChangesCommand(_returnAddress.CreateHeader<RollbackChangesResult>(_returnAddress.CreateSingleMessageChannel<RollbackChangesResult>(r => r.IsFailure ? trigger.SignalError() : trigger.Signal()))) { CorrelationId = c.ComponentUid })
                     .MatchError(_ => trigger.SignalError()));
         }
-        else
-        {
-            throw new NotSupportedException();
-        }
 
-        return r;
+        throw new NotSupportedException();
     }
 
     /// <summary>
