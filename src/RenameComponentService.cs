@@ -45,13 +45,13 @@ public class RenameComponentService : IRenameComponentService
     /// The trigger is built before the send so its timeout runs from the moment the command is
     /// queued.
     /// </summary>
-    private Task RenameDevice(IMessageChannel<RenameComponentResult> returnChannel, Nid extensionsNid, Guid componentUId, string newName) =>
-        CreateTrigger<RenameComponentCommand>(extensionsNid,
+    private Task RenameDevice(IMessageChannel<RenameComponentResult> returnChannel, Nid extensionNid, Guid componentUId, string newName) =>
+        CreateTrigger<RenameComponentCommand>(extensionNid,
             result => result.IsFailure ? returnChannel.Send(RenameComponentResult.AsFailure()) : returnChannel.Send(RenameComponentResult.AsSuccess(result.CorrelationId, result.FileNames)),
             _ => returnChannel.Send(RenameComponentResult.AsFailure()))
         .AsTask()
         .Then(trigger =>
-            _extensions.Send(extensionsNid,
+            _extensions.Send(extensionNid,
                 new RenameDeviceCommand(_returnAddress.CreateHeader<RenameDeviceResult>(_returnAddress.CreateSingleMessageChannel<RenameDeviceResult>(trigger.Signal)))
                 { CorrelationId = componentUId, DeviceName = newName })
             .MatchError(trigger.SignalError));
