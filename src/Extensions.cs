@@ -42,7 +42,7 @@ internal class Extensions : IExtensions
     public Task<Result<Unit>> Send(Nid extensionNid, Command command) =>
         _channels.GetValueOrNone(extensionNid)
             .Tap(channel => channel.Writer.WriteAsync(command).AsTask())
-            .Match(_ => Ok(Unit.Default), () => (Result<Unit>)Failure(new UnavailableExtensionException()));
+            .Match(_ => Ok(Unit.Default), () => Failure(new UnavailableExtensionException()));
 
     /// <summary>
     /// Every extension is offered a command; for one that gets None, ifNone runs instead of a send.
